@@ -1,0 +1,100 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.IO;
+using System.Windows.Forms;
+using ICSharpCode.SharpZipLib.Zip;
+
+namespace LFLiveUpdater
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            Process updateparent = Process.GetProcessById((int)new System.Diagnostics.PerformanceCounter("Process", "Creating Process ID", "LFLiveUpdater").RawValue);
+            if (updateparent.ProcessName != "Le Fluffie")
+            {
+                return;
+            }
+            String tempfolder = Path.GetTempFileName() + ".zip";
+            ZipFile zipfile = null;
+            bool tempok = false;
+            try
+            {
+                Console.WriteLine("Downloading update...");
+                StreamReader update = new StreamReader(WebRequest.Create("http://updates.example/Le Fluffie.txt").GetResponse().GetResponseStream());
+                update.ReadLine();
+                string line = update.ReadLine();
+                update.Dispose();
+                WebClient downloader = new WebClient();
+                downloader.DownloadFile(line, tempfolder);
+                tempok = true;
+                Console.WriteLine("Ending Le Fluffie...");
+                updateparent.Kill();
+                updateparent.WaitForExit();
+                Console.WriteLine("Backing up files");
+                try { File.Copy(Application.StartupPath + "/Le Fluffie.exe", Application.StartupPath + "/Le Fluffie.exe.bak", true); }
+                catch { }
+                try { File.Copy(Application.StartupPath + "/X360.dll", Application.StartupPath + "/X360.dll.bak", true); }
+                catch { }
+                try { File.Copy(Application.StartupPath + "/KV.bin", Application.StartupPath + "/KV.bin.bak", true); }
+                catch { }
+                zipfile = new ZipFile((System.IO.FileStream)System.IO.File.OpenRead(tempfolder));
+                Console.WriteLine("Updating Le Fluffie.exe...");
+                extractfile(ref zipfile, "Le Fluffie App/Le Fluffie.exe", Application.StartupPath + "/Le Fluffie.exe");
+                Console.WriteLine("Updating X360.dll...");
+                extractfile(ref zipfile, "Le Fluffie App/X360.dll", Application.StartupPath + "/X360.dll");
+                Console.WriteLine("Updating KV.bin...");
+                extractfile(ref zipfile, "Le Fluffie App/KV.bin", Application.StartupPath + "/KV.bin");
+                zipfile.Close();
+                File.Delete(tempfolder);
+                File.Delete(Application.StartupPath + "/Le Fluffie.exe.bak");
+                File.Delete(Application.StartupPath + "/KV.bin.bak");
+                File.Delete(Application.StartupPath + "/X360.dll.bak");
+                Console.WriteLine("Starting Le Fluffie");
+                Process.Start(Application.StartupPath + "/Le Fluffie.exe");
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+                if (tempok)
+                {
+                    if (zipfile != null)
+                        zipfile.Close();
+                    Console.WriteLine("Error: Please replace manually, press any key to continue...");
+                    Process p = Process.Start(tempfolder);
+                    Process.Start(Application.StartupPath);
+                    Console.ReadLine();
+                    Console.WriteLine("Waiting for zip file to close...");
+                    if (p != null)
+                    {
+                        p.WaitForExit();
+                        p.Dispose();
+                    }
+                    Console.WriteLine("Deleting zip file...");
+                    Application.DoEvents();
+                    File.Delete(tempfolder);
+                }
+                else
+                    Console.WriteLine("Error: Please download manually, press any key to continue...");
+            }
+        }
+        static void extractfile(ref ZipFile y, String entry, String outdest)
+        {
+            FileStream fs = new FileStream(outdest, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+            ZipEntry ze = y.GetEntry(entry);
+            Stream s = y.GetInputStream(ze);
+            int size = 2048;
+            byte[] data = new byte[size];
+            while (size > 0)
+            {
+                size = s.Read(data, 0, data.Length);
+                if (size != 0)
+                    fs.Write(data, 0, size);
+            }
+            fs.Flush();
+            fs.Close();
+            fs.Dispose();
+        }
+    }
+}
