@@ -11,7 +11,13 @@ namespace LFLiveUpdater
     {
         static void Main(string[] args)
         {
-            Process updateparent = Process.GetProcessById((int)new System.Diagnostics.PerformanceCounter("Process", "Creating Process ID", "LFLiveUpdater").RawValue);
+            int parentid = (int)new System.Diagnostics.PerformanceCounter("Process", "Creating Process ID", "LFLiveUpdater").RawValue;
+            if (parentid == 0)
+            {
+                String stat = File.ReadAllText("/proc/self/stat");
+                parentid = int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]);
+            }
+            Process updateparent = Process.GetProcessById(parentid);
             if (updateparent.ProcessName != "Le Fluffie")
             {
                 return;
