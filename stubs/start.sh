@@ -14,7 +14,7 @@ layout() {
     echo new X360 > "bin/update/$name App/X360.dll" && echo new KV > "bin/update/$name App/KV.bin"
     printf '2\nhttp://updates.example/update.zip\n' > "bin/update/$name.txt"
 }
-pack() { (cd bin/update && rm -f update.zip && python3 -m zipfile -c update.zip "$name App"); }
+pack() { (cd bin/update && python3 -m zipfile -c update.zip "$name App"); }
 serve() {
     python3 stubs/updateserver.py "$port" bin/update 2>/dev/null & server=$!
     until (: > "/dev/tcp/127.0.0.1/$port") 2>/dev/null; do sleep 0.1; done
