@@ -22,7 +22,7 @@ namespace LFLiveUpdater
             {
                 return;
             }
-            String tempfolder = Path.GetTempFileName() + ".zip";
+            String tempfolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".zip");
             ZipFile zipfile = null;
             bool tempok = false;
             try
@@ -87,9 +87,9 @@ namespace LFLiveUpdater
         }
         static void extractfile(ref ZipFile y, String entry, String outdest)
         {
-            FileStream fs = new FileStream(outdest, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             ZipEntry ze = y.GetEntry(entry);
             Stream s = y.GetInputStream(ze);
+            FileStream fs = new FileStream(outdest, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             int size = 2048;
             byte[] data = new byte[size];
             while (size > 0)
@@ -101,6 +101,7 @@ namespace LFLiveUpdater
             fs.Flush();
             fs.Close();
             fs.Dispose();
+            s.Close();
         }
     }
 }

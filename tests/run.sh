@@ -25,7 +25,8 @@ check "download failure" '[[ $out == *"Error: Please download manually"* ]] && h
 layout && rm "bin/update/$name App/KV.bin" && pack
 out=$(run "$port" 2>/dev/null)
 # Mono's Process.Start on the zip throws next (its shell-execute hands no document to an opener): what comes before is checked
-check "install failure" '[[ $out == *"Error: Please replace manually"* ]] && [ "$(cat bin/app/X360.dll.bak)" = "old X360" ]'
+check "install failure" '[[ $out == *"Error: Please replace manually"* ]] && [ "$(cat bin/app/X360.dll.bak)" = "old X360" ] &&
+    [ "$(cat bin/app/KV.bin)" = "old KV" ]'
 
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ]
