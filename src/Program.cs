@@ -11,7 +11,7 @@ namespace LFLiveUpdater
     {
         static void Main(string[] args)
         {
-            int parentid = (int)new System.Diagnostics.PerformanceCounter("Process", "Creating Process ID", "LFLiveUpdater").RawValue;
+            int parentid = (int)new PerformanceCounter("Process", "Creating Process ID", "LFLiveUpdater").RawValue;
             if (parentid == 0)
             {
                 String stat = File.ReadAllText("/proc/self/stat");
@@ -45,7 +45,7 @@ namespace LFLiveUpdater
                 catch { }
                 try { File.Copy(Application.StartupPath + "/KV.bin", Application.StartupPath + "/KV.bin.bak", true); }
                 catch { }
-                zipfile = new ZipFile((System.IO.FileStream)System.IO.File.OpenRead(tempfolder));
+                zipfile = new ZipFile(File.OpenRead(tempfolder));
                 Console.WriteLine("Updating Le Fluffie.exe...");
                 extractfile(ref zipfile, "Le Fluffie App/Le Fluffie.exe", Application.StartupPath + "/Le Fluffie.exe");
                 Console.WriteLine("Updating X360.dll...");
