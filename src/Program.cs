@@ -22,7 +22,7 @@ namespace LFLiveUpdater
             {
                 return;
             }
-            String tempfolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".zip");
+            String tempzip = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".zip");
             ZipFile zipfile = null;
             bool tempok = false;
             try
@@ -33,7 +33,7 @@ namespace LFLiveUpdater
                 string line = update.ReadLine();
                 update.Dispose();
                 WebClient downloader = new WebClient();
-                downloader.DownloadFile(line, tempfolder);
+                downloader.DownloadFile(line, tempzip);
                 tempok = true;
                 Console.WriteLine("Ending Le Fluffie...");
                 updateparent.Kill();
@@ -45,7 +45,7 @@ namespace LFLiveUpdater
                 catch { }
                 try { File.Copy(Application.StartupPath + "/KV.bin", Application.StartupPath + "/KV.bin.bak", true); }
                 catch { }
-                zipfile = new ZipFile(File.OpenRead(tempfolder));
+                zipfile = new ZipFile(File.OpenRead(tempzip));
                 Console.WriteLine("Updating Le Fluffie.exe...");
                 extractfile(ref zipfile, "Le Fluffie App/Le Fluffie.exe", Application.StartupPath + "/Le Fluffie.exe");
                 Console.WriteLine("Updating X360.dll...");
@@ -53,7 +53,7 @@ namespace LFLiveUpdater
                 Console.WriteLine("Updating KV.bin...");
                 extractfile(ref zipfile, "Le Fluffie App/KV.bin", Application.StartupPath + "/KV.bin");
                 zipfile.Close();
-                File.Delete(tempfolder);
+                File.Delete(tempzip);
                 File.Delete(Application.StartupPath + "/Le Fluffie.exe.bak");
                 File.Delete(Application.StartupPath + "/KV.bin.bak");
                 File.Delete(Application.StartupPath + "/X360.dll.bak");
@@ -68,7 +68,7 @@ namespace LFLiveUpdater
                     if (zipfile != null)
                         zipfile.Close();
                     Console.WriteLine("Error: Please replace manually, press any key to continue...");
-                    Process p = Process.Start(tempfolder);
+                    Process p = Process.Start(tempzip);
                     Process.Start(Application.StartupPath);
                     Console.ReadLine();
                     Console.WriteLine("Waiting for zip file to close...");
@@ -79,16 +79,16 @@ namespace LFLiveUpdater
                     }
                     Console.WriteLine("Deleting zip file...");
                     Application.DoEvents();
-                    File.Delete(tempfolder);
+                    File.Delete(tempzip);
                 }
                 else
                     Console.WriteLine("Error: Please download manually, press any key to continue...");
             }
         }
-        static void extractfile(ref ZipFile y, String entry, String outdest)
+        static void extractfile(ref ZipFile zipfile, String entry, String outdest)
         {
-            ZipEntry ze = y.GetEntry(entry);
-            Stream s = y.GetInputStream(ze);
+            ZipEntry ze = zipfile.GetEntry(entry);
+            Stream s = zipfile.GetInputStream(ze);
             FileStream fs = new FileStream(outdest, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             int size = 2048;
             byte[] data = new byte[size];
